@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+
+namespace ClientPlugins.Timelines.GoogleCalendar;
+
+/// <summary>
+/// Turns the calendar service's events into activities, with one group per calendar.
+/// </summary>
+public class GoogleCalendarImporter
+{
+    private readonly GoogleCalendarService googleCalendarService;
+    private readonly GlobalAppSettings globalAppSettings;
+
+    public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
+    {
+        this.googleCalendarService = googleCalendarService;
+        this.globalAppSettings = globalAppSettings;
+    }
+
+    public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
+    {
+        // Blocks on the service task, so this must run off the UI thread; a failed fetch throws
+        // here and the caller reports it.
+        return googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds)
+            .Result.SelectMany(calendarGroup =>
+            {
+                var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+                var group = createGroup();
+                group.SourceId = calendarGroup.Id;
+                group.DisplayName = calendarGroup.Title;
+                group.Color = calendarGroup.Color;
+                group.DisplayKey = group.DisplayName;
+                // All-day events are dropped, and only events lying strictly inside the day,
+                // compared after the day-start shift, are kept, so an event crossing either
+                // boundary never shows.
+                return calendarGroup.CalendarEvents
+                    .Where(a => !a.IsAllDay && a.StartTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift) && a.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift))
+                    .Select(a =>
+                    {
+                        var activity = createActivity();
+                        activity.SourceId = a.Id;
+                        activity.DisplayName = $"{a.Summary}{(string.IsNullOrEmpty(a.Location) ? "" : $" ({a.Location})")}";
+                        activity.Group = group;
+                        activity.AdditionalData = a.Description;
+                        // The filter above already removes all-day events, so this branch is not
+                        // reached.
+                        if (a.IsAllDay)
+                        {
+                            activity.StartTime = from;
+                            activity.EndTime = to;
+                        }
+                        else
+                        {
+                            // Clamps the event to the requested range.
+                            activity.StartTime = from > a.StartTime ? from : a.StartTime;
+                            activity.EndTime = to < a.EndTime ? to : a.EndTime;
+                        }
+
+                        activity.IsActive = true;
+                        return activity;
+                    });
+            }).ToArray();
+    }
+}
