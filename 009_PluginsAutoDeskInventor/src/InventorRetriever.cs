@@ -18,6 +18,21 @@ public class InventorRetriever : DocumentRetreiverBase
         return string.Equals(application.ProcessName, "Inventor", StringComparison.OrdinalIgnoreCase);
     }
 
+    protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+    {
+        try
+        {
+            var documentInfo = GetActiveDocument();
+            _cache[application.WindowTitle] = documentInfo;
+            return documentInfo;
+        }
+        catch (COMException e) when ((uint)e.ErrorCode == RpcServerCallRetryLater)
+        {
+            // Inventor is busy: answer what this window showed last.
+            return _cache.GetValueOrDefault(application.WindowTitle);
+        }
+    }
+
     private DocumentInfo GetActiveDocument()
     {
         dynamic applicationObj = null;
