@@ -6,7 +6,8 @@ namespace Finkit.ManicTime.Shared.Logging
 {
     public static class ApplicationLog
     {
-        public static void WriteInfo(string message) => Console.Error.WriteLine($"info: {message}");
+        public static void WriteInfo(string message, params object[] args) =>
+            Console.Error.WriteLine("info: " + (args.Length == 0 ? message : string.Format(message, args)));
 
         public static void WriteError(string message) => Console.Error.WriteLine($"error: {message}");
 
@@ -110,6 +111,30 @@ namespace Finkit.ManicTime.Shared.Helpers
             if (!text.Contains("://"))
                 text = "http://" + text;
             return Uri.TryCreate(text, UriKind.Absolute, out var url) && url.Host.Length > 0 ? url : null;
+        }
+    }
+}
+
+namespace Finkit.ManicTime.Shared
+{
+    public static class IOHelper
+    {
+        /// <summary>Runs the action again, up to three times in all, while it fails with an
+        /// IOException; the last failure is thrown.</summary>
+        public static void PerformIOActionWithRetry(Action action)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (IOException) when (attempt < 3)
+                {
+                    Thread.Sleep(50);
+                }
+            }
         }
     }
 }

@@ -29,6 +29,15 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public string Title { get; set; }
     }
 
+    public enum DocumentCacheOption { DoNotCache, WindowTitle, StartTimeAndTitle, Tab, KeepIFProcessExists, FullCache }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DocumentRetreiverAttribute : Attribute
+    {
+        public DocumentCacheOption DocumentCacheOption { get; set; }
+        public int CallOrder { get; set; }
+    }
+
     public interface IDocumentRetreiver
     {
         DocumentInfo GetDocument(ApplicationInfo application);
@@ -45,15 +54,6 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
 namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking
 {
     using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-
-    public enum DocumentCacheOption { DoNotCache, WindowTitle, StartTimeAndTitle, Tab, KeepIFProcessExists, FullCache }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class DocumentRetreiverAttribute : Attribute
-    {
-        public DocumentCacheOption DocumentCacheOption { get; set; }
-        public int CallOrder { get; set; }
-    }
 
     public abstract class DocumentRetreiverBase : IDocumentRetreiver
     {

@@ -267,6 +267,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
             // This runs on the watcher's thread. Taking the lock means it cannot clear the rules
             // while GetDocument is part way through using them.
             cachedRules = null;
+            recentFileCache.Clear();
         }
     }
 
