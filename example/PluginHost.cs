@@ -1,11 +1,13 @@
 using System.Reflection;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 
 namespace Example;
@@ -30,8 +32,9 @@ public class PluginHost
         var services = new ServiceCollection();
         services.AddSingleton(context);
         services.AddSingleton(host.Settings);
+        services.AddLogging(builder => builder.AddProvider(new ApplicationLogLoggerProvider()));
 
-        var types = Directory.GetFiles(context.AssemblyDir, "*Plugins*.dll")
+        var types = Directory.GetFiles(context.AssemblyDir, "*Plugins*.dll").Order()
             .SelectMany(path => Assembly.Load(AssemblyName.GetAssemblyName(path)).GetTypes())
             .Where(type => type.IsClass && !type.IsAbstract)
             .ToList();

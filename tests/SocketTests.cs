@@ -10,11 +10,20 @@ public class SocketTests
     private static string[] SendAndAsk(string window, string document, params string[] reports)
     {
         _ = TestHost.Host;
-        using var client = new WebSocket($"ws://localhost:{DocumentSocketServer.Port}/");
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        var url = $"ws://localhost:{DocumentSocketServer.Port}/";
+        var client = new WebSocket(url);
         client.Connect();
+        // The server may still be starting (its timer retries a failed start every second).
+        while (client.ReadyState != WebSocketState.Open && DateTime.UtcNow < deadline)
+        {
+            Thread.Sleep(200);
+            client = new WebSocket(url);
+            client.Connect();
+        }
+        using var connection = client;
         foreach (var report in reports)
             client.Send(report);
-        var deadline = DateTime.UtcNow.AddSeconds(10);
         string[] lines;
         while ((lines = TestHost.Run("window " + window))[0] != document && DateTime.UtcNow < deadline)
             Thread.Sleep(50);

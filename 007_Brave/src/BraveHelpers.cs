@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Oblatix.ManicTime.Common.Win32;
+using ManicTime.Client.Tracker.Win;
 
 internal static class BraveHelpers
 {

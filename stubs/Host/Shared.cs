@@ -138,3 +138,37 @@ namespace Finkit.ManicTime.Shared
         }
     }
 }
+
+namespace Finkit.ManicTime.Shared.Logging
+{
+    using Microsoft.Extensions.Logging;
+
+    /// <summary>Writes the plug-ins' ILogger messages through the application log.</summary>
+    public class ApplicationLogLoggerProvider : ILoggerProvider
+    {
+        public ILogger CreateLogger(string categoryName) => new Logger(categoryName);
+
+        public void Dispose()
+        {
+        }
+
+        private class Logger(string category) : ILogger
+        {
+            public IDisposable BeginScope<TState>(TState state) where TState : notnull => null;
+
+            public bool IsEnabled(LogLevel logLevel) => logLevel >= LogLevel.Information;
+
+            public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception,
+                Func<TState, Exception, string> formatter)
+            {
+                if (!IsEnabled(logLevel))
+                    return;
+                var message = $"{category}: {formatter(state, exception)}";
+                if (logLevel >= LogLevel.Warning)
+                    ApplicationLog.WriteError(exception == null ? message : $"{message} {exception.Message}");
+                else
+                    ApplicationLog.WriteInfo(message);
+            }
+        }
+    }
+}

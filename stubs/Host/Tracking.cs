@@ -65,3 +65,60 @@ namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTrack
         protected abstract DocumentInfo GetDocumentInfo(ApplicationInfo application);
     }
 }
+
+namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking
+{
+    using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+    public interface IAutomationDocumentRetreiver
+    {
+        bool TestRules(IntPtr windowHandle);
+
+        DocumentInfo GetDocumentFromProcess(IntPtr windowHandle);
+    }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking
+{
+    public enum ApplicationStatusCacheOption { DoNotCache, Application }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ApplicationStatusProviderAttribute : Attribute
+    {
+        public ApplicationStatusCacheOption ApplicationStatusCacheOption { get; set; }
+    }
+}
+
+namespace ManicTime.Client.Tracker.Win
+{
+    using System.Text;
+
+    /// <summary>Window text as the window functions give it, from a table that a caller fills.</summary>
+    public static class WindowsFunctions
+    {
+        private static readonly Dictionary<IntPtr, string> WindowTexts = new();
+
+        public static void SetWindowText(IntPtr windowHandle, string text)
+        {
+            lock (WindowTexts)
+                WindowTexts[windowHandle] = text;
+        }
+
+        public static int GetWindowTextLength(IntPtr windowHandle)
+        {
+            lock (WindowTexts)
+                return WindowTexts.GetValueOrDefault(windowHandle)?.Length ?? 0;
+        }
+
+        /// <summary>Copies at most maxCount - 1 characters; gives the number copied.</summary>
+        public static int GetWindowText(IntPtr windowHandle, StringBuilder text, int maxCount)
+        {
+            string windowText;
+            lock (WindowTexts)
+                windowText = WindowTexts.GetValueOrDefault(windowHandle) ?? "";
+            var copied = windowText[..Math.Min(windowText.Length, Math.Max(maxCount - 1, 0))];
+            text.Clear().Append(copied);
+            return copied.Length;
+        }
+    }
+}

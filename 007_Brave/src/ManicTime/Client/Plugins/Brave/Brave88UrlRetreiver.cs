@@ -26,7 +26,7 @@ namespace ManicTime.Client.Plugins.Brave
         {
             // Both the process name and the version must match, otherwise null lets the next
             // retriever try.
-            if (application.ProcessName.IsBraveProcess() && application.ProductMajorPart <= 88)
+            if (application.ProcessName.IsBraveProcess() && HandlesVersion(application.ProductMajorPart))
             {
                 try
                 {
@@ -42,5 +42,7 @@ namespace ManicTime.Client.Plugins.Brave
 
             return null;
         }
+
+        protected virtual bool HandlesVersion(int? productMajorPart) => productMajorPart <= 88;
     }
 }

@@ -46,7 +46,7 @@ namespace ManicTime.Client.Plugins.Brave
                 return null;
 
             // Versions from 0x40 (64) upward are not judged here and return null.
-            if (process.ProductMajorPart >= 0x40)
+            if (!HandlesVersion(process.ProductMajorPart))
                 return null;
 
             return IsSuspended(windowHandle)
@@ -87,6 +87,8 @@ namespace ManicTime.Client.Plugins.Brave
             return _braveProfileProvider.GetUserProfile(windowHandle, profileName) == null;
         }
 
+
+        protected virtual bool HandlesVersion(int? productMajorPart) => !(productMajorPart >= 0x40);
 
         private static string GetAdditionalStatusInfoFromText(IntPtr windowHandle)
         {
