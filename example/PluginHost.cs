@@ -1,4 +1,12 @@
+using System.Globalization;
 using System.Reflection;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
@@ -23,6 +31,7 @@ public class PluginHost
     public List<IDocumentRetreiver> Retrievers { get; } = new();
     public List<IApplicationStatusProvider> StatusProviders { get; } = new();
     public GlobalAppSettings Settings { get; } = new();
+    public TimelineRegistry Timelines { get; } = new();
 
     public static PluginHost Start(string contentDir)
     {
@@ -33,9 +42,14 @@ public class PluginHost
         services.AddSingleton(context);
         services.AddSingleton(host.Settings);
         services.AddLogging(builder => builder.AddProvider(new ApplicationLogLoggerProvider()));
+        services.AddSingleton<ITimelineTypeRegistry>(host.Timelines);
+        services.AddSingleton<ISourceTypeRegistry>(host.Timelines);
+        services.AddSingleton<ITimelineFactory>(host.Timelines);
+        services.AddSingleton<ITimelineEntityFactory>(host.Timelines);
+        services.AddSingleton<ITranslator, Translator>();
 
         var types = Directory.GetFiles(context.AssemblyDir, "*Plugins*.dll").Order()
-            .SelectMany(path => Assembly.Load(AssemblyName.GetAssemblyName(path)).GetTypes())
+            .SelectMany(path => LoadableTypes(Assembly.Load(AssemblyName.GetAssemblyName(path))))
             .Where(type => type.IsClass && !type.IsAbstract)
             .ToList();
         foreach (var type in types.Where(typeof(IServiceConfigurator).IsAssignableFrom))
@@ -67,6 +81,12 @@ public class PluginHost
         {
             case "window" when words.Length >= 5:
                 Window(line.Split(' ', 6), output);
+                break;
+            case "day" when words.Length >= 3:
+                Day(words, output);
+                break;
+            case "search" when words.Length >= 4:
+                Search(words, output);
                 break;
             case "setting" when words.Length == 2 && words[1].Contains('='):
                 var setting = words[1].Split('=', 2);
@@ -110,6 +130,69 @@ public class PluginHost
             });
     }
 
+    /// <summary>A new timeline of the type from its registered factory, with the PROPERTY=JSON
+    /// words from <paramref name="first"/> on: a member of the timeline by that name, else an entry
+    /// of its property bag.</summary>
+    private Timeline CreateTimeline(string type, string[] words, int first)
+    {
+        var timeline = Timelines.Create(type, type);
+        foreach (var property in words.Skip(first).Select(word => word.Split('=', 2)))
+        {
+            var value = JToken.Parse(property[1]);
+            var member = timeline.GetType().GetProperty(property[0]);
+            if (member?.CanWrite == true)
+                member.SetValue(timeline, value.ToObject(member.PropertyType));
+            else
+                timeline.Properties[property[0]] = value is JValue plain ? plain.Value : value;
+        }
+        return timeline;
+    }
+
+    private static DateTime ParseDay(string day) => DateTime.ParseExact(day, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+    private static void Print(IEnumerable<Activity> activities, TextWriter output)
+    {
+        foreach (var activity in activities)
+            output.WriteLine($"activity: {activity.StartTime:yyyy-MM-dd HH:mm} | {activity.EndTime:yyyy-MM-dd HH:mm} | {activity.Group?.DisplayName} | {activity.DisplayName}");
+    }
+
+    private void Day(string[] words, TextWriter output)
+    {
+        try
+        {
+            var timeline = CreateTimeline(words[1], words, 3);
+            var from = ParseDay(words[2]).ToTimestamp().AsStartDateTime(Settings.GetSnapshot().GetDayStartShift());
+            var answered = new TaskCompletionSource<(DayViewLoadResult Result, Exception Error)>();
+            Timelines.DayViewLoaders[words[1]].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, from.AddDays(1),
+                (results, error) => answered.TrySetResult((results.GetValueOrDefault(timeline), error)));
+            if (!answered.Task.Wait(TimeSpan.FromSeconds(20)))
+                output.WriteLine("error: the day view gave no answer");
+            else if (answered.Task.Result.Error != null)
+                output.WriteLine($"error: {answered.Task.Result.Error.GetBaseException().Message}");
+            else if (answered.Task.Result.Result == null)
+                output.WriteLine("error: no result");
+            else
+                Print(answered.Task.Result.Result.Activities, output);
+        }
+        catch (Exception ex)
+        {
+            output.WriteLine($"error: {ex.GetBaseException().Message}");
+        }
+    }
+
+    private void Search(string[] words, TextWriter output)
+    {
+        try
+        {
+            var timeline = CreateTimeline(words[1], words, 4);
+            Print(Timelines.ActivityFetchers[words[1]].Enumerate(timeline, ParseDay(words[2]).ToTimestamp(), ParseDay(words[3]).ToTimestamp(), null, false), output);
+        }
+        catch (Exception ex)
+        {
+            output.WriteLine($"error: {ex.GetBaseException().Message}");
+        }
+    }
+
     private static object Resolve(IServiceProvider provider, ServiceDescriptor descriptor) =>
         descriptor.ImplementationInstance
         ?? descriptor.ImplementationFactory?.Invoke(provider)
@@ -128,6 +211,19 @@ public class PluginHost
     }
 
     private static Func<T> Factory<T>(IServiceProvider provider) => provider.GetRequiredService<T>;
+
+    /// <summary>The assembly's types but those that cannot be loaded here (WPF views).</summary>
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.Where(type => type != null);
+        }
+    }
 
     private static int CallOrder(object retriever) =>
         retriever.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0;

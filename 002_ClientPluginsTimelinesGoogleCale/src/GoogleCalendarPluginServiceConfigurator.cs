@@ -1,3 +1,4 @@
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -23,6 +24,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             services.AddSingleton<GoogleCalendarDayViewLoader>();
             services.AddSingleton<GoogleCalendarActivityFetcher>();
             services.AddSingleton<GoogleCalendarImporter>();
+            services.AddTransient<AddGoogleCalendarTimelineViewModel>();
         }
     }
 }

@@ -23,5 +23,6 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
     {
         public string ContentDir { get; set; }
         public string AssemblyDir { get; set; }
+        public object Spec { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the host program's shared helpers: logging to standard error, an expiring LRU
 // cache, and small string and URL helpers.
 using System.Collections.ObjectModel;
+using System.IO;
 
 namespace Finkit.ManicTime.Shared.Logging
 {

@@ -1,10 +1,16 @@
-using Finkit.ManicTime.Client.Wizard;
-using Finkit.ManicTime.Common;
-using Finkit.ManicTime.Plugins;
-using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.Caching;
-using Finkit.ManicTime.Shared.Diagnostics;
-using ManicTime.Api;
+using Finkit.ManicTime.Client.Main.Views;
+using System.Windows.Controls;
 
-namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
+namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
+{
+    public partial class AddGoogleCalendarTimelineView : ViewControl
+    {
+
+        public AddGoogleCalendarTimelineView()
+        {
+            // Builds the XAML content, including AuthorizeBtn; named elements are null before this
+            // call.
+            InitializeComponent();
+        }
+    }
+}

@@ -230,8 +230,8 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 		GoogleCalendarTimeline info;
 		if (State.EditedTimeline == null)
 		{
-			info = (GoogleCalendarTimeline) timelineFactory.Create("gcalendar", "n/a");
-			info.SourceTypeName = "gcalendar";
+			info = (GoogleCalendarTimeline) timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, "n/a");
+			info.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
 			info.TimelineKey = timelineKey;
 			info.SourceAddress = "";
 		}
