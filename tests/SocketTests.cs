@@ -6,28 +6,37 @@ namespace Tests;
 public class SocketTests
 {
     /// <summary>Sends the reports as the browser does and runs the window command until it gives the
-    /// document (the connection stays open until then).</summary>
+    /// document. The connection stays open until then; one that is not open (the server may still
+    /// be starting, and the WebSocket library drops a session whose first report comes before the
+    /// session has opened) is made again and the reports sent again.</summary>
     private static string[] SendAndAsk(string window, string document, params string[] reports)
     {
         _ = TestHost.Host;
         var deadline = DateTime.UtcNow.AddSeconds(10);
-        var url = $"ws://localhost:{DocumentSocketServer.Port}/";
-        var client = new WebSocket(url);
-        client.Connect();
-        // The server may still be starting (its timer retries a failed start every second).
-        while (client.ReadyState != WebSocketState.Open && DateTime.UtcNow < deadline)
+        WebSocket client = null;
+        try
         {
-            Thread.Sleep(200);
-            client = new WebSocket(url);
-            client.Connect();
+            while (true)
+            {
+                if (client?.ReadyState != WebSocketState.Open)
+                {
+                    client = new WebSocket($"ws://localhost:{DocumentSocketServer.Port}/");
+                    client.Connect();
+                    if (client.ReadyState == WebSocketState.Open)
+                        foreach (var report in reports)
+                            client.Send(report);
+                }
+
+                var lines = TestHost.Run("window " + window);
+                if (lines[0] == document || DateTime.UtcNow > deadline)
+                    return lines;
+                Thread.Sleep(50);
+            }
         }
-        using var connection = client;
-        foreach (var report in reports)
-            client.Send(report);
-        string[] lines;
-        while ((lines = TestHost.Run("window " + window))[0] != document && DateTime.UtcNow < deadline)
-            Thread.Sleep(50);
-        return lines;
+        finally
+        {
+            client?.Close();
+        }
     }
 
     [Fact]

@@ -8,8 +8,6 @@ using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
-using Finkit.ManicTime.Common.Logging;
-using Finkit.ManicTime.Common.Timelines;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
