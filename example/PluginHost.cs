@@ -1,8 +1,10 @@
 using System.Globalization;
 using System.Reflection;
 using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.DayStartShifting;
@@ -47,6 +49,8 @@ public class PluginHost
         services.AddSingleton<ITimelineFactory>(host.Timelines);
         services.AddSingleton<ITimelineEntityFactory>(host.Timelines);
         services.AddSingleton<ITranslator, Translator>();
+        services.AddSingleton<IPE, PE>();
+        services.AddSingleton<TimelinesMessageClient>();
 
         var types = Directory.GetFiles(context.AssemblyDir, "*Plugins*.dll").Order()
             .SelectMany(path => LoadableTypes(Assembly.Load(AssemblyName.GetAssemblyName(path))))
@@ -165,7 +169,7 @@ public class PluginHost
             var answered = new TaskCompletionSource<(DayViewLoadResult Result, Exception Error)>();
             Timelines.DayViewLoaders[words[1]].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, from.AddDays(1),
                 (results, error) => answered.TrySetResult((results.GetValueOrDefault(timeline), error)));
-            if (!answered.Task.Wait(TimeSpan.FromSeconds(20)))
+            if (!answered.Task.Wait(TimeSpan.FromSeconds(10)))
                 output.WriteLine("error: the day view gave no answer");
             else if (answered.Task.Result.Error != null)
                 output.WriteLine($"error: {answered.Task.Result.Error.GetBaseException().Message}");

@@ -266,3 +266,18 @@ namespace Finkit.ManicTime.Client.Plugins
             EntityFactories.TryGetValue(timeline.TypeName, out var factory) && factory() is T entity ? entity : new T();
     }
 }
+
+namespace Finkit.ManicTime.Client.Timelines.Messaging
+{
+    public class SaveTimelineResult
+    {
+        public long Timestamp { get; init; }
+    }
+
+    /// <summary>The host's timeline store: a saved timeline gets the next timestamp.</summary>
+    public class TimelinesMessageClient
+    {
+        public Task<SaveTimelineResult> SaveTimeline(Timeline timeline, CancellationToken cancellationToken) =>
+            Task.FromResult(new SaveTimelineResult { Timestamp = timeline.Timestamp + 1 });
+    }
+}

@@ -40,7 +40,7 @@ public partial class ExchangeCalendarActivityFetcher : IActivityFetcher
     /// </summary>
     public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
     {
-        PublicClientApplication app = new PublicClientApplication(appId, null, AadAuthorityAudience.AzureAdMultipleOrgs);
+        IPublicClientApplication app = PublicClientApplicationBuilder.Create(PluginConstants.MicrosoftAppId).WithAuthority(AadAuthorityAudience.AzureAdMultipleOrgs).WithRedirectUri(PluginConstants.MicrosoftAppRedirectUri).Build();
 
         var foundAppointments = _office365CalenderService.EnumerateAppointments(app, _credentials, startDate, endDate, timeline);
 

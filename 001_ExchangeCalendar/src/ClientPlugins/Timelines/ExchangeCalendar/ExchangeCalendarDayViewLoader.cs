@@ -49,10 +49,10 @@ public partial class ExchangeCalendarDayViewLoader : IDayViewLoader
             foreach (var timeline in timelinesWithTimestamps.Keys.ToArray())
             {
 
-                if (timelinesWithTimestamps.Keys.Select(t => t).First().CanSync)
+                if (timeline.CanSync)
                 {  
                     // A new client application is built for every timeline that passes the check.
-                    PublicClientApplication app = new PublicClientApplication(appId, null, AadAuthorityAudience.AzureAdMultipleOrgs);
+                    IPublicClientApplication app = PublicClientApplicationBuilder.Create(PluginConstants.MicrosoftAppId).WithAuthority(AadAuthorityAudience.AzureAdMultipleOrgs).WithRedirectUri(PluginConstants.MicrosoftAppRedirectUri).Build();
 
                     // The local day bounds are converted to timestamps, the same form that
                     // Enumerate receives as startDate and endDate.

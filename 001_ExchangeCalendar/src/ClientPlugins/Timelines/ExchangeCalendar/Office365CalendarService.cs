@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -7,6 +8,8 @@ using Finkit.ManicTime.Shared.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -58,6 +61,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 					return result;
 				}
 			}
+		}
+
+		/// <summary>
+		/// The timeline's calendar items from the start of day startDate to the start of day endDate
+		/// (day numbers), as appointments; the calendar request itself is GetCalendarItems.
+		/// </summary>
+		public IEnumerable<Office365Appointment> EnumerateAppointments(IPublicClientApplication app, Office365Credentials credentials, int startDate, int endDate, Timeline timeline)
+		{
+			var calendarItems = GetCalendarItems(startDate.AsStartDateTime(TimeSpan.Zero), endDate.AsStartDateTime(TimeSpan.Zero), timeline as ExchangeCalendarTimeline).Result;
+			return calendarItems.Select(item => new Office365Appointment { Subject = item.subject, Start = item.start.dateTime, End = item.end.dateTime });
 		}
 
 		private async Task EnsureAuthenticated(ExchangeCalendarTimeline timeline)
