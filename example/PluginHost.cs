@@ -92,9 +92,9 @@ public class PluginHost
             case "search" when words.Length >= 4:
                 Search(words, output);
                 break;
-            case "setting" when words.Length == 2 && words[1].Contains('='):
-                var setting = words[1].Split('=', 2);
-                Settings.Set(setting[0], JToken.Parse(setting[1]));
+            case "setting" when line.Contains('='):
+                var setting = line.TrimStart()["setting".Length..].Split('=', 2);
+                Settings.Set(setting[0].Trim(), JToken.Parse(setting[1]));
                 break;
             default:
                 output.WriteLine($"error: unknown command '{line}'");

@@ -36,14 +36,11 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
     public class Timeline
     {
-        private readonly Func<Timeline, string> _getDefaultDisplayName;
-
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
             TimelineType = timelineType;
             TypeName = typeName;
             GenericTypeName = genericTypeName;
-            _getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType TimelineType { get; }
@@ -57,8 +54,6 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public string SourceAddress { get; set; }
         public bool CanSync { get; set; } = true;
         public long Timestamp { get; set; }
-
-        public string GetDefaultDisplayName() => _getDefaultDisplayName(this);
 
         /// <summary>The property converted to T (a value read from JSON is converted as JSON);
         /// default when it is not set.</summary>
