@@ -38,6 +38,7 @@ public class PluginHost
     public static PluginHost Start(string contentDir)
     {
         var host = new PluginHost();
+        Directory.CreateDirectory(contentDir);
         var context = new PluginContext { ContentDir = contentDir, AssemblyDir = AppContext.BaseDirectory };
         host.Settings.Set(GlobalAppSettingsSnapshotExtensions.DataDirKey, contentDir);
         var services = new ServiceCollection();
