@@ -73,7 +73,10 @@ public class PluginHost
             if (descriptor.ServiceType == typeof(IApplicationStatusProvider))
                 Report(descriptor.ImplementationType, () => host.StatusProviders.Add((IApplicationStatusProvider)Resolve(provider, descriptor)));
         }
-        host.Retrievers.Sort((a, b) => CallOrder(a).CompareTo(CallOrder(b)));
+        // A stable order: by call order, then as registered.
+        var ordered = host.Retrievers.OrderBy(CallOrder).ToList();
+        host.Retrievers.Clear();
+        host.Retrievers.AddRange(ordered);
         return host;
     }
 
