@@ -164,23 +164,31 @@ public class PluginHost
             output.WriteLine($"activity: {activity.StartTime:yyyy-MM-dd HH:mm} | {activity.EndTime:yyyy-MM-dd HH:mm} | {activity.Group?.DisplayName} | {activity.DisplayName}");
     }
 
+    /// <summary>Asks the type's day view loader for the timeline's day from <paramref name="from"/>;
+    /// the task ends with the loader's callback.</summary>
+    public Task<(DayViewLoadResult Result, Exception Error)> LoadDay(string type, Timeline timeline, DateTime from)
+    {
+        var answered = new TaskCompletionSource<(DayViewLoadResult Result, Exception Error)>();
+        Timelines.DayViewLoaders[type].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, from.AddDays(1),
+            (results, error) => answered.TrySetResult((results[timeline], error)));
+        return answered.Task;
+    }
+
     private void Day(string[] words, TextWriter output)
     {
         try
         {
             var timeline = CreateTimeline(words[1], words, 3);
             var from = ParseDay(words[2]).ToTimestamp().AsStartDateTime(Settings.GetSnapshot().GetDayStartShift());
-            var answered = new TaskCompletionSource<(DayViewLoadResult Result, Exception Error)>();
-            Timelines.DayViewLoaders[words[1]].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, from, from.AddDays(1),
-                (results, error) => answered.TrySetResult((results.GetValueOrDefault(timeline), error)));
-            if (!answered.Task.Wait(TimeSpan.FromSeconds(10)))
+            var answered = LoadDay(words[1], timeline, from);
+            if (!answered.Wait(TimeSpan.FromSeconds(10)))
                 output.WriteLine("error: the day view gave no answer");
-            else if (answered.Task.Result.Error != null)
-                output.WriteLine($"error: {answered.Task.Result.Error.GetBaseException().Message}");
-            else if (answered.Task.Result.Result == null)
+            else if (answered.Result.Error != null)
+                output.WriteLine($"error: {answered.Result.Error.GetBaseException().Message}");
+            else if (answered.Result.Result == null)
                 output.WriteLine("error: no result");
             else
-                Print(answered.Task.Result.Result.Activities, output);
+                Print(answered.Result.Result.Activities, output);
         }
         catch (Exception ex)
         {

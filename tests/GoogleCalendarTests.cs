@@ -53,12 +53,9 @@ public class GoogleCalendarTests
 
     private static (DayViewLoadResult Result, Exception Error) LoadDay(Timeline timeline, DateTime day)
     {
-        var answered = new TaskCompletionSource<(DayViewLoadResult, Exception)>();
-        TestHost.Host.Timelines.DayViewLoaders[GoogleCalendarPlugin.SourceTypeName].BeginLoad(
-            new Dictionary<Timeline, object> { [timeline] = null }, day, day.AddDays(1),
-            (results, error) => answered.TrySetResult((results[timeline], error)));
-        Assert.True(answered.Task.Wait(TimeSpan.FromSeconds(20)));
-        return answered.Task.Result;
+        var answered = TestHost.Host.LoadDay(GoogleCalendarPlugin.SourceTypeName, timeline, day);
+        Assert.True(answered.Wait(TimeSpan.FromSeconds(20)));
+        return answered.Result;
     }
 
     [Fact]

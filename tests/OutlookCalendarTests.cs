@@ -42,12 +42,9 @@ public class OutlookCalendarTests
 
     private static (DayViewLoadResult Result, Exception Error) LoadDay(Timeline timeline)
     {
-        var answered = new TaskCompletionSource<(DayViewLoadResult, Exception)>();
-        TestHost.Host.Timelines.DayViewLoaders[OutlookCalendarPlugin.SourceTypeName].BeginLoad(
-            new Dictionary<Timeline, object> { [timeline] = null }, new DateTime(2024, 3, 5), new DateTime(2024, 3, 6),
-            (results, error) => answered.TrySetResult((results[timeline], error)));
-        Assert.True(answered.Task.Wait(TimeSpan.FromSeconds(20)));
-        return answered.Task.Result;
+        var answered = TestHost.Host.LoadDay(OutlookCalendarPlugin.SourceTypeName, timeline, new DateTime(2024, 3, 5));
+        Assert.True(answered.Wait(TimeSpan.FromSeconds(20)));
+        return answered.Result;
     }
 
     private static string Describe(Activity a) =>
