@@ -43,7 +43,7 @@ public class BraveTests
     {
         Window(511, "News - Brave Nuwe private-venster", "Brave");
         Window(512, "News", "News");
-        Window(513, "News -  Brave", "News", profileButton: "  Brave");
+        Window(513, "News -  Brave", "News", profileButton: "Brave");
         Window(514, "News -  Brave", "News", profileButton: "Someone");
 
         Assert.Contains("status: Suspended", TestHost.Run("window brave 60 9 511 News"));

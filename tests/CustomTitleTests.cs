@@ -60,7 +60,9 @@ public class CustomTitleTests
         Assert.Equal("document: a.c | a.c | FileName", TestHost.Document("nano 1 12 3 a.c - nano"));
         Assert.Equal("document: none", TestHost.Document("notepad 1 10 1 Untitled"));
 
-        WriteLocalRules("notepad\t(.*)\\.txt - Notepad");
+        // Saved as an editor does: a new file renamed onto the rules file.
+        File.WriteAllText(LocalRules + ".new", "notepad\t(.*)\\.txt - Notepad" + Environment.NewLine);
+        File.Move(LocalRules + ".new", LocalRules, true);
         Assert.Equal("document: Plan | Plan | FileName", AskUntil("notepad 1 10 1 Plan.txt - Notepad", "document: Plan | Plan | FileName"));
     }
 

@@ -33,17 +33,23 @@ public class ExchangeCalendarTests
         cannotSync.CanSync = false;
         var canSync = registry.Create(TypeName, TypeName);
 
-        Dictionary<Timeline, DayViewLoadResult> Load(params Timeline[] timelines)
+        (Dictionary<Timeline, DayViewLoadResult> Results, Exception Error) Load(params Timeline[] timelines)
         {
-            var answered = new TaskCompletionSource<Dictionary<Timeline, DayViewLoadResult>>();
+            var answered = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>, Exception)>();
             registry.DayViewLoaders[TypeName].BeginLoad(timelines.ToDictionary(t => t, _ => (object)null),
-                new DateTime(2024, 3, 5), new DateTime(2024, 3, 6), (results, _) => answered.TrySetResult(results));
-            return answered.Task.Wait(TimeSpan.FromSeconds(2)) ? answered.Task.Result : null;
+                new DateTime(2024, 3, 5), new DateTime(2024, 3, 6), (results, error) => answered.TrySetResult((results, error)));
+            Assert.True(answered.Task.Wait(TimeSpan.FromSeconds(5)));
+            return answered.Task.Result;
         }
 
-        Assert.Null(Assert.Single(Load(cannotSync)).Value);
-        // The second timeline goes on to its calendar request (which stops on the hidden
-        // constants here), so the loader does not answer both as skipped.
-        Assert.Null(Load(cannotSync, canSync));
+        var skipped = Load(cannotSync);
+        Assert.Null(skipped.Error);
+        Assert.Null(Assert.Single(skipped.Results).Value);
+        // The second timeline goes on to its calendar request, which stops on the hidden constants
+        // here: the loader answers both with that error, not as skipped.
+        var failed = Load(cannotSync, canSync);
+        Assert.NotNull(failed.Error);
+        Assert.Equal(2, failed.Results.Count);
+        Assert.All(failed.Results.Values, Assert.Null);
     }
 }

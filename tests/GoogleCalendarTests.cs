@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -59,17 +61,19 @@ public class GoogleCalendarTests
     }
 
     [Fact]
-    public void DayViewGivesTheEventsInsideTheDayOfTheTickedCalendars()
+    public void DayViewGivesTheEventsOfTheDayOfTheTickedCalendarsClampedToIt()
     {
         var (result, error) = LoadDay(Timeline("work"), new DateTime(2024, 3, 5));
 
         Assert.Null(error);
-        var activity = Assert.Single(result.Activities);
-        Assert.Equal(("Standup (Room 4)", new DateTime(2024, 3, 5, 9, 0, 0), new DateTime(2024, 3, 5, 9, 30, 0)),
-            (activity.DisplayName, activity.StartTime, activity.EndTime));
+        Assert.Equal([("Standup (Room 4)", new DateTime(2024, 3, 5, 9, 0, 0), new DateTime(2024, 3, 5, 9, 30, 0)),
+                ("Late call", new DateTime(2024, 3, 5), new DateTime(2024, 3, 5, 1, 0, 0))],
+            result.Activities.Select(a => (a.DisplayName, a.StartTime, a.EndTime)));
+        var activity = result.Activities.First();
         Assert.Equal(("Work", "#a4bdfc".ToRgb()), (activity.Group.DisplayName, activity.Group.Color));
 
-        Assert.Equal(["activity: 2024-03-05 09:00 | 2024-03-05 09:30 | Work | Standup (Room 4)"],
+        Assert.Equal(["activity: 2024-03-05 09:00 | 2024-03-05 09:30 | Work | Standup (Room 4)",
+                "activity: 2024-03-05 00:00 | 2024-03-05 01:00 | Work | Late call"],
             TestHost.Run($"day {GoogleCalendarPlugin.TimelineTypeName} 2024-03-05 TimelineKey=\"{Key}\" CalendarsToShow=[\"work\"]"));
     }
 
@@ -79,7 +83,7 @@ public class GoogleCalendarTests
         var fetcher = TestHost.Host.Timelines.ActivityFetchers[GoogleCalendarPlugin.SourceTypeName];
         var from = new DateTime(2024, 3, 4).ToTimestamp();
 
-        Assert.Equal(["Review", "Standup (Room 4)", "Prep"], fetcher.Enumerate(Timeline("work"), from, from + 2, null, false).Select(a => a.DisplayName));
+        Assert.Equal(["Review", "Standup (Room 4)", "Late call", "Late call", "Prep"], fetcher.Enumerate(Timeline("work"), from, from + 2, null, false).Select(a => a.DisplayName));
         // Enumerate of a timeline of another type does not fail until it is enumerated.
         var lazy = fetcher.Enumerate(new Timeline(null, "other", "other", _ => ""), from, from + 2, null, false);
         Assert.Throws<InvalidCastException>(() => lazy.ToList());
@@ -93,5 +97,34 @@ public class GoogleCalendarTests
         var (result, error) = LoadDay(Timeline("broken"), new DateTime(2024, 3, 5));
         Assert.Null(result);
         Assert.IsType<KeyNotFoundException>(error.GetBaseException());
+    }
+
+    /// <summary>A new add-timeline wizard and the names of the properties it says have changed.</summary>
+    private static (AddGoogleCalendarTimelineViewModel Wizard, ConcurrentQueue<string> Changed) Wizard()
+    {
+        var wizard = (AddGoogleCalendarTimelineViewModel)TestHost.Host.Timelines.AddTimelineViewModelFactories[GoogleCalendarPlugin.SourceTypeName]();
+        var changed = new ConcurrentQueue<string>();
+        wizard.PropertyChanged += (_, e) => changed.Enqueue(e.PropertyName);
+        return (wizard, changed);
+    }
+
+    [Fact]
+    public void WizardShowsAFailedSignInOrCalendarLoadAndSignsInOnce()
+    {
+        // Editing a timeline with no stored token: sign-in would need a browser, which fails here.
+        var (editing, changed) = Wizard();
+        var timeline = Timeline("work");
+        timeline.TimelineKey = "no-token";
+        editing.State.EditedTimeline = timeline;
+        editing.OnViewLoaded(false);
+        Assert.True(SpinWait.SpinUntil(() => changed.Contains(nameof(editing.Error)), TimeSpan.FromSeconds(20)));
+        Assert.NotNull(editing.Error);
+
+        // A new timeline whose sign-in fails: the calendars are not loaded, which would sign in again.
+        var (adding, addingChanged) = Wizard();
+        adding.AuthorizeCommand.Execute(null);
+        Assert.True(SpinWait.SpinUntil(() => addingChanged.Contains(nameof(adding.ConnectionStatusVisible)), TimeSpan.FromSeconds(20)));
+        Assert.Single(addingChanged, nameof(adding.Error));
+        Assert.False(adding.ConnectionSuccessful);
     }
 }

@@ -30,17 +30,15 @@ public class GoogleCalendarImporter
         return googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds)
             .Result.SelectMany(calendarGroup =>
             {
-                var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
                 var group = createGroup();
                 group.SourceId = calendarGroup.Id;
                 group.DisplayName = calendarGroup.Title;
                 group.Color = calendarGroup.Color;
                 group.DisplayKey = group.DisplayName;
-                // All-day events are dropped, and only events lying strictly inside the day,
-                // compared after the day-start shift, are kept, so an event crossing either
-                // boundary never shows.
+                // All-day events are dropped, and every event that overlaps the requested range is
+                // kept, so an event crossing either boundary shows clamped below.
                 return calendarGroup.CalendarEvents
-                    .Where(a => !a.IsAllDay && a.StartTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift) && a.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift))
+                    .Where(a => !a.IsAllDay && a.StartTime.FromUnshiftedDateTime() < to && a.EndTime.FromUnshiftedDateTime() > from)
                     .Select(a =>
                     {
                         var activity = createActivity();

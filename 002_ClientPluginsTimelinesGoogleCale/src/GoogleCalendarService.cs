@@ -139,8 +139,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // occurrence in the range comes back as its own event.
                 request.SingleEvents = true;
 
-                // Only the first page of results is read; no page token is followed.
+                // Each further page, while the service gives a page token, is added to the first.
                 var events = await request.ExecuteAsync();
+                while (events.NextPageToken != null)
+                {
+                    request.PageToken = events.NextPageToken;
+                    var page = await request.ExecuteAsync();
+                    events.NextPageToken = page.NextPageToken;
+                    foreach (var item in page.Items)
+                        events.Items.Add(item);
+                }
 
                 return events;
             }

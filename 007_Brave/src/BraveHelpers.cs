@@ -37,7 +37,7 @@ internal static class BraveHelpers
             return null;
         }
 
-        return uri;
+        return null;
     }
 
     public static string GetWindowTitle(IntPtr windowHandle)

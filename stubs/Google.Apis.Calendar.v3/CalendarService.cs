@@ -44,19 +44,29 @@ namespace Google.Apis.Calendar.v3
         {
             public ListRequest List(string calendarId) => new(calendarId);
 
-            /// <summary>Lists the calendar's events that overlap TimeMin–TimeMax.</summary>
+            /// <summary>Lists the calendar's events that overlap TimeMin–TimeMax, PageSize a page from
+            /// PageToken (the index of the first event of the page).</summary>
             public class ListRequest(string calendarId) : Request<Data.Events>(null)
             {
+                public const int PageSize = 250;
+
                 public DateTime? TimeMin { get; set; }
                 public DateTime? TimeMax { get; set; }
                 public bool? SingleEvents { get; set; }
+                public string PageToken { get; set; }
 
-                protected override Data.Events Execute() => new()
+                protected override Data.Events Execute()
                 {
-                    Items = (Account.Events.TryGetValue(calendarId, out var events) ? events : [])
+                    var events = (Account.Events.TryGetValue(calendarId, out var all) ? all : [])
                         .Where(e => (TimeMax == null || Start(e) < TimeMax) && (TimeMin == null || End(e) > TimeMin))
-                        .ToList(),
-                };
+                        .ToList();
+                    var first = PageToken == null ? 0 : int.Parse(PageToken);
+                    return new()
+                    {
+                        Items = events.Skip(first).Take(PageSize).ToList(),
+                        NextPageToken = events.Count > first + PageSize ? (first + PageSize).ToString() : null,
+                    };
+                }
 
                 private static DateTime Start(Event e) => e.Start.DateTime ?? ParseDate(e.Start.Date);
 
@@ -131,5 +141,6 @@ namespace Google.Apis.Calendar.v3.Data
     public class Events
     {
         public IList<Event> Items { get; set; }
+        public string NextPageToken { get; set; }
     }
 }

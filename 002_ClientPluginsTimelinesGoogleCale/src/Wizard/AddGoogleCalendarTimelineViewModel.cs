@@ -126,7 +126,15 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 						? Translation.Current["AddGoogleCalendarTimelineViewModel_DefaultTitle"]
 						: State.EditedTimeline.DisplayName;
 
-			await PopulateCalendarsAsync();
+			// Async void: a failed load is shown through Error and does not escape.
+			try
+			{
+				await PopulateCalendarsAsync();
+			}
+			catch (Exception exception)
+			{
+				Error = exception;
+			}
 		}
 
 		// An existing timeline keeps its original account. Sign-in is only offered when a timeline
@@ -159,11 +167,12 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			authCancellationSource = null;
 		}
 
-		// Calendars are loaded even after a failed or cancelled sign-in. Any error from loading
-		// replaces the earlier one in Error.
+		// Calendars are loaded only with a credential, so a failed or cancelled sign-in starts no
+		// new one. Any error from loading replaces the earlier one in Error.
 		try
 		{
-			await PopulateCalendarsAsync();
+			if (userCredential != null)
+				await PopulateCalendarsAsync();
 		}
 		catch (Exception exception)
 		{
@@ -246,9 +255,9 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
 		info.UpdateInterval = TimeSpan.FromMinutes(1);
 
-		// CalendarList is assumed to be loaded by this point. At least one calendar must stay
+		// A calendar list that did not load counts as none ticked. At least one calendar must stay
 		// ticked, otherwise the page reports an error and does not advance.
-		var calendars = CalendarList!.Where(c => c.IsChecked).ToArray();
+		var calendars = CalendarList?.Where(c => c.IsChecked).ToArray() ?? Array.Empty<GoogleCalendarListItem>();
 		if (!calendars.Any())
 		{
 			Error = new ArgumentException("You need to check at least one calendar");

@@ -115,7 +115,8 @@ public class CustomTitleFileWatcher
 			RaiseChanged();
 			return;
 		}
-		if (string.Compare(e.OldFullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0)
+		// The file renamed away, or another file (an editor's saved copy) renamed onto it.
+		if (string.Compare(e.OldFullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(e.FullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			RaiseChanged();
 		}

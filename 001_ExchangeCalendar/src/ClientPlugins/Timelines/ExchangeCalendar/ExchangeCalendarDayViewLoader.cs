@@ -42,40 +42,48 @@ public partial class ExchangeCalendarDayViewLoader : IDayViewLoader
         // the caller's.
         ThreadHelper.QueueUserWorkItem(() =>
         {
-            var results = new Dictionary<Timeline, DayViewLoadResult>();
-
-            // Iterates over a copy of the keys. Each timeline gets exactly one entry in results,
-            // because Add throws on a duplicate key.
-            foreach (var timeline in timelinesWithTimestamps.Keys.ToArray())
+            try
             {
+                var results = new Dictionary<Timeline, DayViewLoadResult>();
 
-                if (timeline.CanSync)
-                {  
-                    // A new client application is built for every timeline that passes the check.
-                    IPublicClientApplication app = PublicClientApplicationBuilder.Create(PluginConstants.MicrosoftAppId).WithAuthority(AadAuthorityAudience.AzureAdMultipleOrgs).WithRedirectUri(PluginConstants.MicrosoftAppRedirectUri).Build();
-
-                    // The local day bounds are converted to timestamps, the same form that
-                    // Enumerate receives as startDate and endDate.
-                    var foundAppointments = _office365CalenderService.EnumerateAppointments(app, _credentials, fromLocalTime.ToTimestamp(), toLocalTime.ToTimestamp(), timeline);
-
-                    // Unlike Enumerate, these activities are not sorted. The array is built
-                    // eagerly, inside the worker thread.
-                    var events = foundAppointments
-                        .Select(@event => _timelineEntityFactory.Create<Activity>(timeline).Initialize(group: () => _timelineEntityFactory.Create<Group>(timeline).Initialize(title: @event.Subject), startTime: @event.Start.EnsureTimezoneInfo(), endTime: @event.End.EnsureTimezoneInfo(), title: @event.Subject))
-
-                        .ToArray();
-                    results.Add(timeline, new DayViewLoadResult(events, Array.Empty<Folder>(), null));
-                }
-                else
+                // Iterates over a copy of the keys. Each timeline gets exactly one entry in results,
+                // because Add throws on a duplicate key.
+                foreach (var timeline in timelinesWithTimestamps.Keys.ToArray())
                 {
-                    // A null result marks a timeline that was skipped. Consumers must expect null
-                    // values in the dictionary.
-                    results.Add(timeline, null);
-                }
-            }
 
-            // The exception argument is always null here.
-            onLoadComplete(results, null);
+                    if (timeline.CanSync)
+                    {  
+                        // A new client application is built for every timeline that passes the check.
+                        IPublicClientApplication app = PublicClientApplicationBuilder.Create(PluginConstants.MicrosoftAppId).WithAuthority(AadAuthorityAudience.AzureAdMultipleOrgs).WithRedirectUri(PluginConstants.MicrosoftAppRedirectUri).Build();
+
+                        // The local day bounds are converted to timestamps, the same form that
+                        // Enumerate receives as startDate and endDate.
+                        var foundAppointments = _office365CalenderService.EnumerateAppointments(app, _credentials, fromLocalTime.ToTimestamp(), toLocalTime.ToTimestamp(), timeline);
+
+                        // Unlike Enumerate, these activities are not sorted. The array is built
+                        // eagerly, inside the worker thread.
+                        var events = foundAppointments
+                            .Select(@event => _timelineEntityFactory.Create<Activity>(timeline).Initialize(group: () => _timelineEntityFactory.Create<Group>(timeline).Initialize(title: @event.Subject), startTime: @event.Start.EnsureTimezoneInfo(), endTime: @event.End.EnsureTimezoneInfo(), title: @event.Subject))
+
+                            .ToArray();
+                        results.Add(timeline, new DayViewLoadResult(events, Array.Empty<Folder>(), null));
+                    }
+                    else
+                    {
+                        // A null result marks a timeline that was skipped. Consumers must expect null
+                        // values in the dictionary.
+                        results.Add(timeline, null);
+                    }
+                }
+
+                // The exception argument is always null here.
+                onLoadComplete(results, null);
+            }
+            catch (Exception e)
+            {
+                // A failed fetch reports every timeline as null with the error.
+                onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, _ => (DayViewLoadResult)null), e);
+            }
         });
     }
 }

@@ -27,7 +27,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 MaxEntriesReturned = ConstantAccessor.GetInt32(16),
                 MaxEntriesReturnedSpecified = true
             };
-            return GetCalendarItems(client, calendarView);
+            try
+            {
+                return GetCalendarItems(client, calendarView);
+            }
+            finally
+            {
+                // The items are read by now; the channel is released on success and on failure.
+                client.Abort();
+            }
         }
 
         private static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient client, CalendarViewType calendarView)

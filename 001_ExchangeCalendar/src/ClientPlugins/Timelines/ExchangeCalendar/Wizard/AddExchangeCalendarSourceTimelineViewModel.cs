@@ -144,11 +144,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                     _office365Credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
                 }
 
-                // Set before testing so this automatic check runs in loading mode; it is never
-                // reset here, so later tests on this page also pass false.
+                // Set only around this automatic check, which reads it before its first await, so
+                // a test the user presses later signs in interactively.
                 _isLoading = true;
 
                 TestConnection();
+                _isLoading = false;
             }
         }
 

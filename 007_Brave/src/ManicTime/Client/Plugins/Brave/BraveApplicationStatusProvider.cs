@@ -71,9 +71,9 @@ namespace ManicTime.Client.Plugins.Brave
             if (!regEx.Success)
                 return false;
 
-            // The whole match, trimmed of spaces, a leading '-' and a trailing ')', is used as the
-            // profile name.
-            string profileName =  regEx.Groups[0].ToString().Trim().TrimStart('-').TrimEnd(')');
+            // The whole match, without its leading separator, trimmed of spaces and a trailing ')',
+            // is used as the profile name.
+            string profileName =  regEx.Groups[0].ToString().TrimStart('-', '+', '•').Trim().TrimEnd(')');
             return TestBravePrivateBrowsing(windowHandle, profileName);
         }
 
