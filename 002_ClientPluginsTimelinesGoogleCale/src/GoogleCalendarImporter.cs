@@ -15,12 +15,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar;
 public class GoogleCalendarImporter
 {
     private readonly GoogleCalendarService googleCalendarService;
-    private readonly GlobalAppSettings globalAppSettings;
 
-    public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
+    public GoogleCalendarImporter(GoogleCalendarService googleCalendarService)
     {
         this.googleCalendarService = googleCalendarService;
-        this.globalAppSettings = globalAppSettings;
     }
 
     public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
