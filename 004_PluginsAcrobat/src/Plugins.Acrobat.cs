@@ -127,7 +127,7 @@ internal sealed class StringTable
 
         private StringStore()
         {
-            Stream stream = u.cx(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder.Invoke(0)));
+            Stream stream = ResourceStreamFilter.Apply(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder.Invoke(0)));
             Dictionary<int, string> dictionary = new Dictionary<int, string>();
             BinaryReader br = new BinaryReader(stream);
             long length = stream.Length;
@@ -179,7 +179,7 @@ internal class ResourceValues
 
     public static Array LoadArray(byte[] e)
     {
-        using (Stream memory = u.cx(new MemoryStream(e)))
+        using (Stream memory = ResourceStreamFilter.Apply(new MemoryStream(e)))
         {
             return ValueCache.ReadObject(memory);
         }
@@ -196,7 +196,7 @@ internal class ResourceValues
 
         private ValueCache()
         {
-            Stream stream = u.cx(Assembly.GetExecutingAssembly().GetManifestResourceStream(NameProvider.Invoke()));
+            Stream stream = ResourceStreamFilter.Apply(Assembly.GetExecutingAssembly().GetManifestResourceStream(NameProvider.Invoke()));
             this.Load(stream);
         }
 
