@@ -7,16 +7,16 @@ namespace Plugins.CustomTitle;
 /// Pairs a jump-list destination with a timestamp; both are fixed at construction.
 /// </summary>
 public class AutomaticDestinationWithTimestamp {
-	private readonly AutomaticDestination ay;
+	private readonly AutomaticDestination automaticDestination;
 
-	private readonly DateTime az;
+	private readonly DateTime timestamp;
 
-	public AutomaticDestination AutomaticDestination => ay;
+	public AutomaticDestination AutomaticDestination => automaticDestination;
 
-	public DateTime Timestamp => az;
+	public DateTime Timestamp => timestamp;
 
 	public AutomaticDestinationWithTimestamp(AutomaticDestination automaticDestination, DateTime timestamp) {
-		ay = automaticDestination;
-		az = timestamp;
+		this.automaticDestination = automaticDestination;
+		this.timestamp = timestamp;
 	}
 }

@@ -52,7 +52,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         return Path.Combine(localRulesDir, CustomTitleRulesFileName);
     }
 
-    private WindowRule[]? rules
+    private WindowRule[]? Rules
     {
         // Rules load lazily on first use and again after the watcher clears the cache. Local rules
         // come first, so when both files match a process, the local rule wins. Union drops
@@ -76,7 +76,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
     {
         lock (lockObj)
         {
-            if (rules != null)
+            if (Rules != null)
             {
                 // Cached results from the recent-file cache are checked before any rule is
                 // evaluated.
@@ -86,7 +86,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                     return cached;
                 }
 
-                foreach (var rule in rules.Where(r => string.Equals(application.ProcessName, r.ProcessName, StringComparison.OrdinalIgnoreCase)))
+                foreach (var rule in Rules.Where(r => string.Equals(application.ProcessName, r.ProcessName, StringComparison.OrdinalIgnoreCase)))
                 {
                     string documentGroupName = "";
                     string documentName = "";
@@ -211,13 +211,13 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
     /// The return value tells whether the pattern matched at least once. For example, "Doc -
     /// Editor" with pattern "(.*) - Editor" and replacement "$1" gives "Doc" and true.
     /// </summary>
-    private bool TryGetResultFromMatchGroup(string windowTitle, string replace, string value, out string result)
+    private bool TryGetResultFromMatchGroup(string windowTitle, string pattern, string replacement, out string result)
     {
         int replaceCount = 0;
-        result = Regex.Replace(windowTitle, replace, (match) =>
+        result = Regex.Replace(windowTitle, pattern, (match) =>
         {
             replaceCount++;
-            return match.Result(value);
+            return match.Result(replacement);
         });
         return replaceCount > 0;
     }
@@ -226,7 +226,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
     {
         lock (lockObj)
         {
-            Dispose_();
+            StopWatching();
         }
     }
 
@@ -236,7 +236,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         {
             // This drops any earlier watcher first, so only one watcher ever raises
             // RulesFileChanged.
-            Dispose_();
+            StopWatching();
 
             // This calls the property getter while localRulesFilePath is already set, so it does
             // not re-enter StartWatching.
@@ -250,7 +250,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         }
     }
 
-    private void Dispose_()
+    private void StopWatching()
     {
         if (watcher != null)
         {
