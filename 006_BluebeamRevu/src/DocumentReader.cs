@@ -18,12 +18,12 @@ internal static class DocumentReader
         // must be read in this exact order.
         var reserved = reader.ReadInt64();
         var reserved2 = reader.ReadUInt32();
-        var doCount = reader.ReadUInt32();
+        var recordCount = reader.ReadUInt32();
 
         // Casting a count above int.MaxValue gives a negative number and Range throws; a truncated
         // stream throws EndOfStreamException, which the caller catches.
         var recordList = Enumerable
-            .Range(1, (int)doCount)
+            .Range(1, (int)recordCount)
             .Select(_ =>
             {
                 // Each record starts with an 8-byte value and a boolean that are read only to
@@ -46,12 +46,12 @@ internal static class DocumentReader
     {
         // Strings use BinaryReader's length-prefixed UTF-8 format; the order below must match the
         // on-disk record layout.
-        var documentPath = reader.ReadString();
-        var documentTitle = reader.ReadString();
-        var documentOpeningTicks = new DateTime(reader.ReadInt64());
-        var totalPages = reader.ReadInt32();
-        var random = reader.ReadString();
-        var data = reader.ReadString().Trim();
-        return new DocumentFile(documentPath, documentTitle, documentOpeningTicks, totalPages, random, data);
+        var directory = reader.ReadString();
+        var fileName = reader.ReadString();
+        var lastWriteUtc = new DateTime(reader.ReadInt64());
+        var version = reader.ReadInt32();
+        var category = reader.ReadString();
+        var tag = reader.ReadString().Trim();
+        return new DocumentFile(directory, fileName, lastWriteUtc, version, category, tag);
     }
 }

@@ -45,21 +45,21 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
 
         try
         {
-            var fileHandle = GetValueOrDefault(application.WindowTitle);
+            var documentName = GetDocumentName(application.WindowTitle);
 
-            if (fileHandle == null)
+            if (documentName == null)
                 return null;
 
             RetrieveDatabase(application.ProductMajorPart.Value);
 
             // A trailing '*' in the title is stripped before lookup so a document with unsaved
             // changes still matches its history entry.
-            var document = _documents.GetValueOrDefault(application.ProductMajorPart.Value)?.GetValueOrDefault(fileHandle.TrimEnd('*'));
+            var document = _documents.GetValueOrDefault(application.ProductMajorPart.Value)?.GetValueOrDefault(documentName.TrimEnd('*'));
 
             if (document != null)
                 return GetDocumentInfo(document);
 
-            ApplicationLog.WriteInfo($"Document '{fileHandle}' not found in Document Databases, attempting cache read...");
+            ApplicationLog.WriteInfo($"Document '{documentName}' not found in Document Databases, attempting cache read...");
 
             return null;
         }
@@ -70,7 +70,7 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
         }
     }
 
-    private string? GetValueOrDefault(string applicationWindowTitle)
+    private string? GetDocumentName(string applicationWindowTitle)
     {
         var windowTitle = applicationWindowTitle;
 
@@ -89,9 +89,8 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
     private void RetrieveDatabase(int applicationMajorPart)
     {
         var file = new FileInfo(GetDatabasePath(applicationMajorPart));
-        var exists = file.Exists;
 
-        if (!exists)
+        if (!file.Exists)
         {
             // A missing database is logged and cached as empty only once per version, so repeated
             // lookups do not flood the log.
