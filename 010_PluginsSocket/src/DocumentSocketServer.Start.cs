@@ -21,15 +21,15 @@ public partial class DocumentSocketServer
     {
         lock (_startLock)
         {
-            if (wssv != null && wssv.IsListening)
+            if (webSocketServer != null && webSocketServer.IsListening)
                 return;
 
             try
             {
-                wssv = new WebSocketServer(IPAddress.Loopback, Port, false);
-                wssv.Log.Output = (data, _) => ApplicationLog.WriteError(data.Message);
-                wssv.AddWebSocketService<DocumentExtension>("/");
-                wssv.Start();
+                webSocketServer = new WebSocketServer(IPAddress.Loopback, Port, false);
+                webSocketServer.Log.Output = (data, _) => ApplicationLog.WriteError(data.Message);
+                webSocketServer.AddWebSocketService<DocumentExtension>("/");
+                webSocketServer.Start();
             }
             catch (Exception ex)
             {

@@ -45,7 +45,7 @@ public partial class DocumentSocketServer
         { "msedge.exe", "chrome" }
     };
 
-    private WebSocketServer wssv;
+    private WebSocketServer webSocketServer;
 
     /// <summary>
     /// Caches are static and shared by every instance, so building a second server replaces them
@@ -91,26 +91,26 @@ public partial class DocumentSocketServer
     /// Name and group sent by the browser win; otherwise they are derived from Document and the
     /// type.
     /// </summary>
-    private static DocumentInfo? GetDocument(BrowserMessage e)
+    private static DocumentInfo? GetDocument(BrowserMessage message)
     {
-        var documentType = e.DocumentType;
+        var documentType = message.DocumentType;
         // Without a type the report is handled as a URL, which writes back into the cached
         // message.
         if (documentType == null)
-            return GetDocumentAsUrl(e);
+            return GetDocumentAsUrl(message);
 
-        var documentName = e.DocumentName ?? GetDocument(e.Document, documentType);
+        var documentName = message.DocumentName ?? GetDocument(message.Document, documentType);
         if (documentName == null)
             return null;
 
-        var documentGroup = e.DocumentGroup ?? GetDocumentGroup(documentName, documentType);
+        var documentGroup = message.DocumentGroup ?? GetDocumentGroup(documentName, documentType);
 
         return new DocumentInfo
         {
             DocumentGroupName = documentGroup,
             DocumentName = documentName,
             DocumentType = documentType,
-            Title = e.Title
+            Title = message.Title
         };
     }
 
@@ -118,21 +118,21 @@ public partial class DocumentSocketServer
     /// Changes the cached message in place; after this its DocumentType is set, so the recursion
     /// ends.
     /// </summary>
-    private static DocumentInfo? GetDocumentAsUrl(BrowserMessage e)
+    private static DocumentInfo? GetDocumentAsUrl(BrowserMessage message)
     {
-        e.DocumentType = DocumentInfo.DocumentTypeUrl;
+        message.DocumentType = DocumentInfo.DocumentTypeUrl;
 
-        e.Document = e.Url;
+        message.Document = message.Url;
 
-        return GetDocument(e);
+        return GetDocument(message);
     }
 
-    private static string? GetDocument(string? e, string? documentType)
+    private static string? GetDocument(string? document, string? documentType)
     {
         if (documentType != DocumentInfo.DocumentTypeUrl)
-            return e;
+            return document;
 
-        var url = Finkit.ManicTime.Shared.Helpers.UrlHelper.ExtractUrl(e);
+        var url = Finkit.ManicTime.Shared.Helpers.UrlHelper.ExtractUrl(document);
         if (url == null)
             return null;
 
@@ -142,21 +142,21 @@ public partial class DocumentSocketServer
     /// <summary>
     /// For a URL the group is its host, for a file path the file name, otherwise the name itself.
     /// </summary>
-    private static string? GetDocumentGroup(string? e, string? documentType)
+    private static string? GetDocumentGroup(string? documentName, string? documentType)
     {
         switch (documentType)
         {
             case DocumentInfo.DocumentTypeUrl:
-                var host = Finkit.ManicTime.Shared.Helpers.UrlHelper.ExtractUrl(e);
-                if (host == null)
+                var url = Finkit.ManicTime.Shared.Helpers.UrlHelper.ExtractUrl(documentName);
+                if (url == null)
                     return null;
 
-                return host.Host;
+                return url.Host;
             case DocumentInfo.DocumentTypeFilePath:
-                return Path.GetFileName(e);
+                return Path.GetFileName(documentName);
         }
 
-        return e;
+        return documentName;
     }
 
     public static bool IsPrivate(string processName, int? processId)

@@ -4,13 +4,13 @@ namespace Plugins.Socket;
 
 public class SocketDocumentRetreiver: IDocumentRetreiver
 {
-    private DocumentSocketServer Cake;
+    private DocumentSocketServer documentSocketServer;
     /// <summary>
     /// Creating the retriever starts the socket server and its timer.
     /// </summary>
     public SocketDocumentRetreiver()
     {
-        Cake = new DocumentSocketServer();
+        documentSocketServer = new DocumentSocketServer();
     }
     
     public DocumentInfo? GetDocument(ApplicationInfo application)
