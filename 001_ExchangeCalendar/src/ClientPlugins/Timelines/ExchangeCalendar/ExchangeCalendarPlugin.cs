@@ -25,16 +25,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public ExchangeCalendarPlugin(ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, PluginContext pluginContext, ExchangeCalendarDayViewLoader loader, Func<AddExchangeCalendarSourceTimelineViewModel> createAddExchangeCalendarSourceTimelineViewModel, ExchangeCalendarActivityFetcher exchangeCalendarActivityFetcher)
         {
             // WithAllowMultipleInstances lets a user add several calendar timelines of this type.
-            TimelineType timelineType = new TimelineType(pluginContext.Spec, "ManicTime/ExchangeCalendar", (Func<string>)(() => translator.GetTranslation(NamePropertyKeyName))).WithAllowMultipleInstances();
+            TimelineType timelineType = new TimelineType(pluginContext.Spec, "ManicTime/ExchangeCalendar", () => translator.GetTranslation(NamePropertyKeyName)).WithAllowMultipleInstances();
             // Every timeline built by this factory uses the same type name as both its type name
             // and its generic type name.
-            timelineTypeRegistry.RegisterTimelineFactory("ManicTime/ExchangeCalendar", (Func<ExchangeCalendarTimeline>)(() => new ExchangeCalendarTimeline(timelineType, "ManicTime/ExchangeCalendar", "ManicTime/ExchangeCalendar", (Func<Timeline, string>)(a => a.TimelineType.GetDefaultDisplayName()))));
+            timelineTypeRegistry.RegisterTimelineFactory("ManicTime/ExchangeCalendar", () => new ExchangeCalendarTimeline(timelineType, "ManicTime/ExchangeCalendar", "ManicTime/ExchangeCalendar", a => a.TimelineType.GetDefaultDisplayName()));
             // Entities of this timeline are SingleGroupActivity, which fits the importer placing
             // each item in one shared group.
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("ManicTime/ExchangeCalendar", (Func<SingleGroupActivity>) (() => new SingleGroupActivity()));
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("ManicTime/ExchangeCalendar", () => new SingleGroupActivity());
             timelineTypeRegistry.RegisterTimeline(timelineType);
-            sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar", (Func<string>)(() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Description")), 7).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("ClientPlugins;component/images/Exchange.ico").WithGetDescription((Func<string>)(() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.HelpDescription"))));
-            sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar", (IDayViewLoader)loader);
+            sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar", () => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Description"), 7).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("ClientPlugins;component/images/Exchange.ico").WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.HelpDescription")));
+            sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar", loader);
             sourceTypeRegistry.RegisterAddTimelineViewModelFactory("ManicTime/ExchangeCalendar", createAddExchangeCalendarSourceTimelineViewModel);
             sourceTypeRegistry.RegisterActivityFetcher("ManicTime/ExchangeCalendar", exchangeCalendarActivityFetcher);
         }

@@ -24,7 +24,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			TimelinesMessageClient timelinesMessageClient
 			)
 		{
-            _credentials = globCredentials;			_authentication = authentication;			_timelinesMessageClient = timelinesMessageClient;
+			_credentials = globCredentials;
+			_authentication = authentication;
+			_timelinesMessageClient = timelinesMessageClient;
 		}
 
 		public async Task<Office365CalendarItem[]> GetCalendarItems(
@@ -109,5 +111,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		}
 
 		private readonly Office365Authentication _authentication;
-        private readonly Office365Credentials _credentials;        private readonly TimelinesMessageClient _timelinesMessageClient;	}
+		private readonly Office365Credentials _credentials;
+		private readonly TimelinesMessageClient _timelinesMessageClient;
+	}
 }
