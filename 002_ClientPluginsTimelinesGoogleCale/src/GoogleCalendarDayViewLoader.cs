@@ -58,7 +58,7 @@ public class GoogleCalendarDayViewLoader : IDayViewLoader
                                         fromLocalTime,
                                         toLocalTime),
                                     new Folder[0],
-                                    (object) null)),
+                                    null)),
                             null);
                     }
                     catch (Exception e)

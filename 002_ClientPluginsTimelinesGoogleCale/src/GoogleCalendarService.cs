@@ -176,9 +176,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         private Color ConvertArgbToColor(int argbValue)
         {
-            System.Drawing.Color drardColor = System.Drawing.Color.FromArgb(argbValue);
+            System.Drawing.Color drawingColor = System.Drawing.Color.FromArgb(argbValue);
 
-            return Color.FromArgb(drardColor.A, drardColor.R, drardColor.G, drardColor.B);
+            return Color.FromArgb(drawingColor.A, drawingColor.R, drawingColor.G, drawingColor.B);
         }
 
         private GoogleCalendarListItem Convert(CalendarListEntry entry)
