@@ -156,7 +156,7 @@ public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEdi
         return Task.Run(CanCreate);
     }
 
-    private int getColorFromSharedData(string calendarId)
+    private int GetColorFromSharedData(string calendarId)
     {
         if (State.EditedTimeline is not null)
         {
@@ -189,7 +189,7 @@ public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEdi
             OutlookCalendarTimeline calendarTimeline;
             // Without an edited timeline a new one is built; otherwise the edited instance is
             // changed in place.
-            if (!(State.EditedTimeline is not null))
+            if (State.EditedTimeline is null)
             {
                 calendarTimeline = (OutlookCalendarTimeline)timelineFactory.Create("OutlookCalendarTimeline", "OutlookCalendarTimeline");
                 calendarTimeline.SourceTypeName = "OutlookCalendarTimeline";
@@ -214,7 +214,7 @@ public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEdi
 
             // The timeline is only added or updated after the test import succeeds, so a failed
             // import leaves the wizard state unchanged.
-            if (!(State.EditedTimeline is not null))
+            if (State.EditedTimeline is null)
             {
                 State.AddTimeline(calendarTimeline);
             }
@@ -269,7 +269,7 @@ public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEdi
         {
             Name = item.OutlookCalendarFolder.Name,
             OutlookCalendarId = item.OutlookCalendarFolder.Id,
-            Color = getColorFromSharedData(item.OutlookCalendarFolder.Id),
+            Color = GetColorFromSharedData(item.OutlookCalendarFolder.Id),
         };
     }
 }

@@ -46,10 +46,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             get => this.outlookCalendarFolder;
             set
             {
-                // Casting both sides to object forces a reference comparison, so an equal-looking
-                // but distinct folder instance still replaces the old one and raises a change
-                // notice.
-                if ((object)this.outlookCalendarFolder == (object)value)
+                // A reference comparison, so an equal-looking but distinct folder instance still
+                // replaces the old one and raises a change notice.
+                if (this.outlookCalendarFolder == value)
                 {
                     return;
                 }
