@@ -67,13 +67,13 @@ namespace ManicTime.Client.Plugins.Brave
 
             // Looks for a separator character followed by two whitespace characters and "Brave" in
             // the rest of the title.
-            Match regEx = Regex.Match(title.Substring(textValue.Length).Trim(), @"[-\+•]\s{2}Brave");
-            if (!regEx.Success)
+            Match match = Regex.Match(title.Substring(textValue.Length).Trim(), @"[-\+•]\s{2}Brave");
+            if (!match.Success)
                 return false;
 
             // The whole match, without its leading separator, trimmed of spaces and a trailing ')',
             // is used as the profile name.
-            string profileName =  regEx.Groups[0].ToString().TrimStart('-', '+', '•').Trim().TrimEnd(')');
+            string profileName = match.Groups[0].ToString().TrimStart('-', '+', '•').Trim().TrimEnd(')');
             return TestBravePrivateBrowsing(windowHandle, profileName);
         }
 
