@@ -15,17 +15,14 @@ public class Office365Authentication {
     }
 
     public async Task AuthenticateAsync() {
-        IPublicClientApplication publicClientApp = null;
-
-        AuthenticationResult authResult = null;
-        publicClientApp = PublicClientApplicationBuilder
+        IPublicClientApplication publicClientApp = PublicClientApplicationBuilder
             .Create(PluginConstants.MicrosoftAppId)
             .WithRedirectUri(PluginConstants.MicrosoftAppRedirectUri)
             .Build();
         // The after-access hook copies the cache into serializedTokenCache whenever it changes, so
         // the value stored below includes the tokens from this sign-in.
         publicClientApp.UserTokenCache.SetAfterAccess(CacheTokenCache);
-        authResult = await publicClientApp.AcquireTokenInteractive(new[] {PluginConstants.MicrosoftAppScope})
+        AuthenticationResult authResult = await publicClientApp.AcquireTokenInteractive(new[] {PluginConstants.MicrosoftAppScope})
             .ExecuteAsync();
 
         globalOffice365Credentials.SetGlobalCredentials(
