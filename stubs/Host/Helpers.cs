@@ -22,8 +22,6 @@ namespace Finkit.ManicTime.Shared.DayStartShifting
 
         public static DateTime GetShiftedTime(this DateTime time, TimeSpan dayStartShift) => time - dayStartShift;
 
-        public static DateTime AsStartDate(this DateTime time, TimeSpan dayStartShift) => (time - dayStartShift).Date;
-
         /// <summary>A time as the day view compares it: in local time.</summary>
         public static DateTime FromUnshiftedDateTime(this DateTime time) => time.Kind == DateTimeKind.Utc ? time.ToLocalTime() : time;
     }

@@ -24,13 +24,10 @@ public class AutomaticDestination
     private const int LastModifiedOffset = 100;
     private const int PathLengthOffset = 128;
 
-    public string SourceFile { get; }
-
     public IReadOnlyList<DestListEntry> DestListEntries { get; }
 
-    private AutomaticDestination(string sourceFile, IReadOnlyList<DestListEntry> entries)
+    private AutomaticDestination(IReadOnlyList<DestListEntry> entries)
     {
-        SourceFile = sourceFile;
         DestListEntries = entries;
     }
 
@@ -52,6 +49,6 @@ public class AutomaticDestination
             reader.ReadInt32();
             entries.Add(new DestListEntry { Path = entryPath, LastModified = lastModified });
         }
-        return new AutomaticDestination(path, entries);
+        return new AutomaticDestination(entries);
     }
 }
